@@ -1,0 +1,6 @@
+namespace NorlaRio
+{
+    public class Resource : _Microsoft.Android.Resource.Designer.ResourceConstant
+    {
+    }
+}
