@@ -77,6 +77,7 @@ namespace NorlaRio.Stubs
             if (words.Length == 0) return;
             Print("> " + line.Trim());
             string argument = words.Length > 1 ? words[1] : null;
+            bool wasOpen = !_activity.IsFinishing;
             switch (words[0])
             {
                 case "offline":
@@ -110,7 +111,7 @@ namespace NorlaRio.Stubs
                     break;
                 case "pick" when argument != null:
                 case "cancel":
-                    Choose(words.Skip(1).ToArray());
+                    Choose(words[0] == "cancel" ? Array.Empty<string>() : words.Skip(1).ToArray());
                     break;
                 case "fullscreen":
                     ChromeClient()?.OnShowCustomView(new Android.Views.View(_activity), new PageCallback(this));
@@ -131,7 +132,7 @@ namespace NorlaRio.Stubs
                     Print("phone: unknown action; actions: " + Actions);
                     return;
             }
-            if (_activity.IsFinishing) Print("phone: NorlaRio closed");
+            if (wasOpen && _activity.IsFinishing) Print("phone: NorlaRio closed");
             Settle();
         }
 
