@@ -36,8 +36,9 @@ namespace Microsoft.Maui
         {
             DispatcherProvider.SetCurrent(new MainThreadDispatcher());
             Hand(typeof(Connectivity), "SetCurrent", Phone.Current.Network);
-            Hand(typeof(Launcher), "SetDefault", new PhoneApps());
-            Hand(typeof(Share), "SetDefault", new PhoneApps());
+            var apps = new PhoneApps();
+            Hand(typeof(Launcher), "SetDefault", apps);
+            Hand(typeof(Share), "SetDefault", apps);
             IPlatformApplication.Current = this;
             Services = CreateMauiApp().Services;
             Application = Services.GetRequiredService<IApplication>();
