@@ -38,7 +38,7 @@ namespace NorlaRio
                 {
                     // آیکن‌های تیره در وضعیت‌بار (LightStatusBars)
                     int flags = (int)Window.DecorView.SystemUiVisibility;
-                    flags |= (int)StatusBarVisibility.LightStatusBar;
+                    flags |= (int)SystemUiFlags.LightStatusBar;
                     Window.DecorView.SystemUiVisibility = (StatusBarVisibility)flags;
                 }
             }

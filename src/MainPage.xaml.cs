@@ -152,10 +152,10 @@ namespace NorlaRio
             }
 
             // بررسی لینک‌های خاص برای باز کردن در مرورگر خارجی
-            if (!string.IsNullOrEmpty(e.Url) &&
-                (e.Url.Contains("instagram.com") ||
-                e.Url.Contains("t.me") ||
-                e.Url.Contains("youtube.com")))
+            var host = Uri.TryCreate(e.Url, UriKind.Absolute, out var linkUri) ? linkUri.Host : "";
+            if (host.Contains("instagram.com") ||
+                host.Contains("t.me") ||
+                host.Contains("youtube.com"))
             {
                 e.Cancel = true;
                 try
@@ -169,11 +169,34 @@ namespace NorlaRio
                 return;
             }
 
+            // Slider links arrive as "external:" followed by the link's address, which is opened
+            // in another app, as the social links above are.
+            if (!string.IsNullOrEmpty(e.Url) && e.Url.StartsWith("external:", StringComparison.OrdinalIgnoreCase))
+            {
+                e.Cancel = true;
+                try
+                {
+                    await Launcher.OpenAsync(new Uri(e.Url.Substring("external:".Length)));
+                }
+                catch (Exception ex)
+                {
+                    await DisplayAlert("خطا", "امکان باز کردن لینک وجود ندارد: " + ex.Message, "باشه");
+                }
+                return;
+            }
+
             // بررسی پروتکل‌های خاص
             if (!string.IsNullOrEmpty(e.Url) && e.Url.StartsWith("geo:", StringComparison.OrdinalIgnoreCase))
             {
                 e.Cancel = true;
-                await Launcher.OpenAsync(new Uri(e.Url));
+                try
+                {
+                    await Launcher.OpenAsync(new Uri(e.Url));
+                }
+                catch (Exception ex)
+                {
+                    await DisplayAlert("خطا", "امکان باز کردن لینک وجود ندارد: " + ex.Message, "باشه");
+                }
                 return;
             }
 
@@ -299,8 +322,7 @@ namespace NorlaRio
                     })();";
 
                 // Slider links are rewritten to an "external:" URL. That URL reaches
-                // WebView_Navigating, where none of the scheme checks match it, so it is passed on
-                // to the WebView unchanged.
+                // WebView_Navigating, which cancels it and opens the link in another app.
                 MyWebView.EvaluateJavaScriptAsync(sliderLinkFixScript);
 
                 // The style turns off selection and the long-press callout everywhere. It then
@@ -431,13 +453,8 @@ namespace NorlaRio
                     _showLoader = true;
                     MainThread.BeginInvokeOnMainThread(() =>
                     {
-                        if (MyWebView.CanGoBack)
-                        {
-                            MyWebView.GoBack();
-                            return;
-                        }
-
-                        MyWebView.Reload();
+                        ShowWebView();
+                        MyWebView.Source = _lastRequestedUrl;
                     });
                 }
                 _internetPreviouslyAvailable = internetAvailable;

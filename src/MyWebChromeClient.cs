@@ -28,6 +28,7 @@ namespace NorlaRio
         private Android.Views.View _customView;
         private ICustomViewCallback _customViewCallback;
         private FrameLayout _fullscreenContainer;
+        private StatusBarVisibility _systemUiVisibility;
 
         /// <summary>
         /// Returning true commits the app to calling filePathCallback exactly once; returning false
@@ -90,6 +91,7 @@ namespace NorlaRio
             {
                 Log.Error("WebChromeClient", ex.ToString());
                 filePathCallback?.OnReceiveValue(null);
+                _filePathCallback = null;
                 return false;
             }
         }
@@ -165,7 +167,9 @@ namespace NorlaRio
 
             ((ViewGroup)activity.Window.DecorView).AddView(_fullscreenContainer);
             // Hides the status and navigation bars; ImmersiveSticky lets a swipe reveal them
-            // briefly without leaving full screen.
+            // briefly without leaving full screen. The flags in force before are kept so that
+            // OnHideCustomView can restore them.
+            _systemUiVisibility = activity.Window.DecorView.SystemUiVisibility;
             activity.Window.DecorView.SystemUiVisibility = (StatusBarVisibility)(SystemUiFlags.HideNavigation | SystemUiFlags.Fullscreen | SystemUiFlags.ImmersiveSticky);
         }
 
@@ -180,6 +184,7 @@ namespace NorlaRio
             ((ViewGroup)activity.Window.DecorView).RemoveView(_fullscreenContainer);
             _fullscreenContainer = null;
             _customView = null;
+            activity.Window.DecorView.SystemUiVisibility = _systemUiVisibility;
             // Tells WebView the full-screen view is gone so playback returns inline.
             _customViewCallback?.OnCustomViewHidden();
         }

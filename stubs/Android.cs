@@ -194,10 +194,8 @@ namespace Android.Views
         AdjustResize = 0x10,
     }
 
-    [Flags]
     public enum StatusBarVisibility
     {
-        LightStatusBar = 0x2000,
     }
 
     [Flags]
@@ -206,6 +204,7 @@ namespace Android.Views
         HideNavigation = 0x2,
         Fullscreen = 0x4,
         ImmersiveSticky = 0x1000,
+        LightStatusBar = 0x2000,
     }
 
     public class View : Java.Lang.Object

@@ -190,7 +190,7 @@ namespace NorlaRio.Stubs
         private void PrintStart()
         {
             var window = _activity.Window;
-            bool darkIcons = window.DecorView.SystemUiVisibility.HasFlag(StatusBarVisibility.LightStatusBar);
+            bool darkIcons = ((SystemUiFlags)window.DecorView.SystemUiVisibility).HasFlag(SystemUiFlags.LightStatusBar);
             Print($"MainActivity: soft input {window.SoftInputMode}, status bar {window.StatusBarColor}{(darkIcons ? " with dark icons" : "")}");
             var settings = _webView.Settings;
             var cookies = CookieManager.Instance;
@@ -210,7 +210,7 @@ namespace NorlaRio.Stubs
                 : webView.IsVisible ? $"web page {_webView.Url ?? "(blank)"}" : "blank";
             var flags = (SystemUiFlags)decor.SystemUiVisibility;
             string statusBar = flags.HasFlag(SystemUiFlags.Fullscreen) ? "hidden"
-                : _activity.Window.StatusBarColor + (decor.SystemUiVisibility.HasFlag(StatusBarVisibility.LightStatusBar) ? " dark icons" : " light icons");
+                : _activity.Window.StatusBarColor + (flags.HasFlag(SystemUiFlags.LightStatusBar) ? " dark icons" : " light icons");
             Print($"screen: {layer} | spinner {On(spinner.IsVisible && spinner.IsRunning)} | status bar {statusBar}"
                 + $"{(flags.HasFlag(SystemUiFlags.HideNavigation) ? " | navigation bar hidden" : "")}"
                 + $" | back {(webView.CanGoBack ? "goes back" : "closes")} | source {(webView.Source as UrlWebViewSource)?.Url ?? "none"}");

@@ -28,7 +28,7 @@ namespace NorlaRio.Tests
             Assert.Contains("page: video is back inline", phone.Do("fullscreen"));
             var hidden = phone.Do("exit-fullscreen");
             Assert.Contains("page: video is back inline", hidden);
-            Assert.StartsWith("screen: web page https://home.example", PhoneSession.Screens(hidden)[^1]);
+            Assert.StartsWith("screen: web page https://home.example | spinner off | status bar #FFA90D dark icons | back", PhoneSession.Screens(hidden)[^1]);
         }
 
         [Fact]

@@ -5,12 +5,16 @@ namespace NorlaRio.Tests
     public class PageTests
     {
         [Fact]
-        public void SocialSiteLink_IsCancelledAndOpenedInAnotherApp()
+        public void SocialSiteAndSliderLinks_AreCancelledAndOpenedInAnotherApp()
         {
-            var printed = new PhoneSession().Do("open https://www.instagram.com/p/1");
+            var phone = new PhoneSession();
+            var printed = phone.Do("open https://www.instagram.com/p/1");
 
             Assert.Contains("opened in another app: https://www.instagram.com/p/1", printed);
             Assert.Contains("webview: https://www.instagram.com/p/1 not loaded", printed);
+            var slider = phone.Do("open external:https://shop.example/item");
+            Assert.Contains("opened in another app: https://shop.example/item", slider);
+            Assert.Contains("webview: external:https://shop.example/item not loaded", slider);
         }
 
         [Fact]
@@ -19,6 +23,9 @@ namespace NorlaRio.Tests
             var phone = new PhoneSession();
 
             Assert.Contains("opened in another app: geo:35.7,51.4", phone.Do("open geo:35.7,51.4"));
+            var malformed = phone.Do("open geo://35.7,51.4");
+            Assert.Contains("alert: خطا | ", malformed);
+            Assert.StartsWith("screen: web page https://home.example", PhoneSession.Screens(malformed)[^1]);
             Assert.Contains("opened in another app: tel:+98912", phone.Do("open tel:+98912"));
             var sms = phone.Do("open smsto:0912");
             Assert.Contains("opened in another app: sms:0912", sms);
@@ -108,18 +115,22 @@ namespace NorlaRio.Tests
         }
 
         [Fact]
-        public void NetworkBack_GoesBackOrReloadsOnce()
+        public void NetworkBack_LoadsTheRequestedPageOnce_AndShowsIt()
         {
             var phone = new PhoneSession();
             phone.Do("open https://site.example/a");
             phone.Do("offline");
 
-            Assert.Contains("webview: loading https://home.example", phone.Do("online"));
+            Assert.Contains("webview: loading https://site.example/a", phone.Do("online"));
             Assert.DoesNotContain("webview:", phone.Do("online"));
 
-            var noHistory = new PhoneSession();
-            noHistory.Do("offline");
-            Assert.Contains("webview: loading https://home.example", noHistory.Do("online"));
+            var failed = new PhoneSession();
+            failed.Do("open https://site.example/a");
+            failed.Do("offline");
+            failed.Do("open https://site.example/c");
+            var online = failed.Do("online");
+            Assert.Contains("webview: loading https://site.example/c", online);
+            Assert.StartsWith("screen: web page https://site.example/c | spinner off", PhoneSession.Screens(online)[^1]);
         }
 
         [Fact]
