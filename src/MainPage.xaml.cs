@@ -453,8 +453,7 @@ namespace NorlaRio
                     _showLoader = true;
                     MainThread.BeginInvokeOnMainThread(() =>
                     {
-                        ShowWebView();
-                        MyWebView.Source = _lastRequestedUrl;
+                        CheckInternetAndLoadWeb();
                     });
                 }
                 _internetPreviouslyAvailable = internetAvailable;
