@@ -3,11 +3,7 @@ using Android.Content;
 using Android.Content.PM;
 using Android.OS;
 using Android.Runtime;
-using Android.Util;
 using Android.Views;
-using AndroidX.Core.View;
-using NorlaRio;
-using AInput = Android.Views.InputMethods;
 
 namespace NorlaRio
 {

@@ -1,9 +1,6 @@
-using Android.Content;
-using Android.Printing;
 using Android.Webkit;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
-using Microsoft.Maui.Devices;
 using Microsoft.Maui.Networking;
 using System.Text.Json;
 

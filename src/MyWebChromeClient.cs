@@ -1,6 +1,5 @@
 using Android.Webkit;
 using Android.Content;
-using Android.Net;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,9 +7,7 @@ using Android.Util;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Android.Views;
-using Android.App;
 using Android.Widget;
-using Android.Content.Res;
 
 namespace NorlaRio
 {

@@ -171,22 +171,6 @@ namespace Android.Content.PM
     }
 }
 
-namespace Android.Content.Res
-{
-}
-
-namespace Android.Printing
-{
-}
-
-namespace AndroidX.Core.View
-{
-}
-
-namespace Android.Views.InputMethods
-{
-}
-
 namespace Android.Views
 {
     public enum SoftInput

@@ -4,9 +4,7 @@
 // the Essentials services that Android supplies. Everything else is the real MAUI package.
 using System.Reflection;
 using Android.Runtime;
-using Microsoft.Maui.ApplicationModel.DataTransfer;
 using Microsoft.Maui.Controls.Internals;
-using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Handlers;
 using NorlaRio.Stubs;
 

@@ -8,7 +8,6 @@ using Android.Content;
 using Android.Runtime;
 using Android.Views;
 using Android.Webkit;
-using Microsoft.Maui.Networking;
 
 namespace NorlaRio.Stubs
 {
