@@ -128,7 +128,7 @@ namespace NorlaRio
                         results = new Android.Net.Uri[] { data.Data };
                     }
                 }
-                _filePathCallback?.OnReceiveValue((Java.Lang.Object[])results);
+                _filePathCallback?.OnReceiveValue(results);
                 // Cleared after use so a later, unrelated activity result cannot reach a callback
                 // that has already been answered.
                 _filePathCallback = null;
